@@ -1,8 +1,6 @@
 using Framework.Common;
 using Framework.Presentation.PWA.Shared.Extention;
 using Framework.Presentation.PWAComponents.Components;
-using Framework.Presentation.Shared;
-using Framework.Presentation.Share.JS;
 using FrameworkPresentation.Shared;
 using Identity.PWA.Model;
 using Microsoft.AspNetCore.Components;

@@ -1,8 +1,6 @@
 using LormeTix.Modules.Identity.Application.DTO.View;
 using LormeTix.Modules.Identity.Presentation.Data;
-using Framework.Application.DTO.Enum;
 using Framework.Common;
-using Framework.Domain.Common;
 using Framework.Presentation.PWAComponents.Command;
 using Framework.Presentation.PWAComponents.Components;
 using Framework.Presentation.PWAComponents.Controls;
@@ -11,10 +9,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using System.Collections.Generic;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Telerik.Blazor.Components.Grid.Command;
-using Telerik.DataSource;
-using Telerik.DataSource.Extensions;
-using static Telerik.SvgIcons.SvgIcon;
 
 namespace Identity.PWA.Pages.Roles
 {
