@@ -2,6 +2,7 @@ extern alias api;
 using Bunit;
 using Framework.Presentation.PWA.Shared;
 using FrameworkPresentation.Shared;
+using Identity.PWA.Shared;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
@@ -51,10 +52,13 @@ public class AppTestContext : BunitContext
 
     public Task<bool> SignIn(string user, string password) => Provider.LoginAsync(user, password);
 
+    public IRenderedComponent<ModulePage> RenderModulePage(string name) =>
+        Render<ModulePage>(p => p.Add(page => page.Area, "Identity").Add(page => page.Name, name));
+
     public static Task<string> Post(string url, object body) =>
         HttpRequestManager.PutPostQuery(RequestType.Post, url, new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json"), default, "");
 
-    private class StorageGetItem : JSRuntimeInvocationHandlerBase<string?>
+    private sealed class StorageGetItem : JSRuntimeInvocationHandlerBase<string?>
     {
         private readonly Dictionary<string, string> _storage;
 
@@ -65,5 +69,32 @@ public class AppTestContext : BunitContext
             base.HandleAsync(invocation);
             return Task.FromResult(_storage.GetValueOrDefault((string)invocation.Arguments[0]!));
         }
+    }
+}
+
+public static class ModulePageExtensions
+{
+    /// <summary>
+    /// Waits for the element of selector that holds text, such as a command button or a grid row.
+    /// </summary>
+    public static AngleSharp.Dom.IElement FindWithText(this IRenderedComponent<ModulePage> page, string selector, string text)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(selector), e => e.TextContent.Contains(text)));
+        return page.Settled().FindAll(selector).First(e => e.TextContent.Contains(text));
+    }
+
+    /// <summary>
+    /// Waits until the markup, event handler ids included, stops changing, so no event goes to a stale handler.
+    /// </summary>
+    public static IRenderedComponent<ModulePage> Settled(this IRenderedComponent<ModulePage> page)
+    {
+        string markup;
+        do
+        {
+            markup = page.Markup;
+            Thread.Sleep(150);
+        }
+        while (markup != page.Markup);
+        return page;
     }
 }

@@ -1,0 +1,79 @@
+using Bunit;
+using Identity.PWA.Shared;
+using LormeTix.Modules.Identity.Presentation.Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[Collection("app")]
+public class UserPagesTests
+{
+    private readonly ApiFixture _api;
+
+    public UserPagesTests(ApiFixture api) => _api = api;
+
+    private static async Task<string> CreateRole(string name) =>
+        (string)JObject.Parse(await AppTestContext.Post("api/Roles", new { RoleDto = new { DisplayName = name } }))["result"]!;
+
+    [Fact]
+    public async Task AUserIsCreatedEditedAndDeletedThroughThePages()
+    {
+        using var context = new AppTestContext(_api.Url);
+        Assert.True(await context.SignIn("admin", _api.AdminPassword));
+        var roleIds = new[] { await CreateRole("0-user-a"), await CreateRole("0-user-b") }.Select(long.Parse).ToList();
+        var page = context.RenderModulePage("Users");
+
+        page.FindWithText("h3 + .commands > button", "جدید").Click();
+        page.WaitForElement("#FirstName");
+        page.Settled().Find("#FirstName").Change("Sara");
+        page.Find("#LastName").Change("Ahmadi");
+        page.Find("#UserName").Change("sara");
+        page.Find("#pass").Change("secret1");
+        page.FindWithText(".popup tbody tr", "0-user-a").QuerySelector("input")!.Change(true);
+        page.FindWithText(".popup tbody tr", "0-user-b").QuerySelector("input")!.Change(true);
+        page.FindWithText(".popup .commands > button", "ذخیره").Click();
+        page.WaitForAssertion(() => Assert.Contains("Ahmadi", page.Find("table").TextContent));
+        Assert.Empty(page.FindAll(".popup"));
+
+        page.FindWithText("tbody tr", "sara").DoubleClick();
+        page.WaitForAssertion(() => Assert.Equal("Sara", page.Find("#FirstName").GetAttribute("value")));
+        Assert.Equal(("******", "password"), (page.Find("#pass").GetAttribute("value"), page.Find("#pass").GetAttribute("type")));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".popup tbody tr.k-selected").Count));
+        page.Settled().Find("#LastName").Change("Karimi");
+        page.FindWithText(".popup .commands > button", "ذخیره").Click();
+        page.WaitForAssertion(() => Assert.Contains("Karimi", page.Find("table").TextContent));
+        var user = (await new UserManager().GetAllUsers(1, 10, "UserName", true, 0)).Result!.Single(u => u.UserName == "sara");
+        Assert.Equal(roleIds, (await new UserManager().GetUser(user.Id)).UserRoleIds.OrderBy(id => id));
+        Assert.True((await new AuthenticateManager().Login("sara", "secret1")).IsSuccess);
+
+        page.FindWithText("tbody tr", "sara").DoubleClick();
+        page.WaitForAssertion(() => Assert.Equal("Karimi", page.Find("#LastName").GetAttribute("value")));
+        page.Settled().Find("#pass").Change("secret2");
+        page.FindWithText(".popup .commands > button", "ذخیره").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".popup")));
+        Assert.False((await new AuthenticateManager().Login("sara", "secret1")).IsSuccess);
+        Assert.True((await new AuthenticateManager().Login("sara", "secret2")).IsSuccess);
+
+        page.FindWithText("tbody tr", "sara").DoubleClick();
+        page.WaitForAssertion(() => Assert.Equal("Karimi", page.Find("#LastName").GetAttribute("value")));
+        page.FindWithText(".popup .commands > button", "حذف").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("sara", page.Find("table").TextContent));
+    }
+
+    [Fact]
+    public async Task ANewUserWithoutAPasswordIsNotSaved()
+    {
+        using var context = new AppTestContext(_api.Url);
+        Assert.True(await context.SignIn("admin", _api.AdminPassword));
+        var page = context.RenderModulePage("Users");
+
+        page.FindWithText("h3 + .commands > button", "جدید").Click();
+        page.WaitForElement("#FirstName");
+        page.Settled().Find("#FirstName").Change("Nima");
+        page.Find("#LastName").Change("Nouri");
+        page.Find("#UserName").Change("nima");
+        page.FindWithText(".popup .commands > button", "ذخیره").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("رمز عبور الزامی است", page.Find(".popup").TextContent));
+        Assert.DoesNotContain((await new UserManager().GetAllUsers(1, 100, "UserName", true, 0)).Result!, u => u.UserName == "nima");
+    }
+}
