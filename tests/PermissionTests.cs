@@ -34,7 +34,7 @@ public class PermissionTests
         page.FindWithText("tbody tr", "0gate").DoubleClick();
 
         Assert.Equal(new[] { "جدید" }, PageCommands(page));
-        Assert.Empty(page.FindAll(".popup"));
+        Assert.Empty(page.Settled().FindAll(".popup"));
         var rolesPage = context.RenderModulePage("Roles");
         rolesPage.FindWithText("tbody tr", "0-gate");
         Assert.Empty(PageCommands(rolesPage));

@@ -32,7 +32,7 @@ public class UserPagesTests
         page.FindWithText(".popup tbody tr", "0-user-b").QuerySelector("input")!.Change(true);
         page.FindWithText(".popup .commands > button", "ذخیره").Click();
         page.WaitForAssertion(() => Assert.Contains("Ahmadi", page.Find("table").TextContent));
-        Assert.Empty(page.FindAll(".popup"));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".popup")));
 
         page.FindWithText("tbody tr", "sara").DoubleClick();
         page.WaitForAssertion(() => Assert.Equal("Sara", page.Find("#FirstName").GetAttribute("value")));

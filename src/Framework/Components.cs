@@ -102,11 +102,11 @@ namespace Framework.Presentation.PWAComponents.Components
         public async Task CloseDetail(bool rebind)
         {
             DetailParameters = null;
+            Changed?.Invoke();
             if (rebind)
             {
                 await Rebind();
             }
-            Changed?.Invoke();
         }
 
         protected abstract Task Rebind();
