@@ -14,6 +14,15 @@ public class UserPagesTests
     private static async Task<string> CreateRole(string name) =>
         (string)JObject.Parse(await AppTestContext.Post("api/Roles", new { RoleDto = new { DisplayName = name } }))["result"]!;
 
+    private static void FillNewUser(IRenderedComponent<ModulePage> page, string firstName, string lastName, string userName)
+    {
+        page.FindWithText("h3 + .commands > button", "جدید").Click();
+        page.WaitForElement("#FirstName");
+        page.Settled().Find("#FirstName").Change(firstName);
+        page.Find("#LastName").Change(lastName);
+        page.Find("#UserName").Change(userName);
+    }
+
     [Fact]
     public async Task AUserIsCreatedEditedAndDeletedThroughThePages()
     {
@@ -22,11 +31,7 @@ public class UserPagesTests
         var roleIds = new[] { await CreateRole("0-user-a"), await CreateRole("0-user-b") }.Select(long.Parse).ToList();
         var page = context.RenderModulePage("Users");
 
-        page.FindWithText("h3 + .commands > button", "جدید").Click();
-        page.WaitForElement("#FirstName");
-        page.Settled().Find("#FirstName").Change("Sara");
-        page.Find("#LastName").Change("Ahmadi");
-        page.Find("#UserName").Change("sara");
+        FillNewUser(page, "Sara", "Ahmadi", "sara");
         page.Find("#pass").Change("secret1");
         page.FindWithText(".popup tbody tr", "0-user-a").QuerySelector("input")!.Change(true);
         page.FindWithText(".popup tbody tr", "0-user-b").QuerySelector("input")!.Change(true);
@@ -66,11 +71,7 @@ public class UserPagesTests
         Assert.True(await context.SignIn("admin", _api.AdminPassword));
         var page = context.RenderModulePage("Users");
 
-        page.FindWithText("h3 + .commands > button", "جدید").Click();
-        page.WaitForElement("#FirstName");
-        page.Settled().Find("#FirstName").Change("Nima");
-        page.Find("#LastName").Change("Nouri");
-        page.Find("#UserName").Change("nima");
+        FillNewUser(page, "Nima", "Nouri", "nima");
         page.FindWithText(".popup .commands > button", "ذخیره").Click();
 
         page.WaitForAssertion(() => Assert.Contains("رمز عبور الزامی است", page.Find(".popup").TextContent));
