@@ -98,7 +98,7 @@ namespace FrameworkPresentation.Shared
         }
     }
 
-    public enum RequestType { Get, Post, Put, Delete }
+    public enum RequestType { Post, Put }
 
     /// <summary>
     /// Calls the API at BaseUrl with the signed-in user's bearer token. A failed status throws an
