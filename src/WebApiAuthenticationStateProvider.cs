@@ -84,10 +84,13 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
     }
 
     /// <summary>
-    /// Only announces an anonymous user; stored tokens and the token manager are left as they are.
+    /// Clears the tokens and permissions from the token manager and storage, then announces an
+    /// anonymous user.
     /// </summary>
     public async Task LogoutAsync()
     {
+        _TokenManager.Token = _TokenManager.RefreshToken = _TokenManager.Permissions = null;
+        _syncLocalStorageService.RemoveItems(new[] { "_t", "_r", "_c" });
         var principal = new ClaimsPrincipal(new ClaimsIdentity());
         NotifyAuthenticationStateChanged(Task.FromResult(new AuthenticationState(principal)));
     }
@@ -117,21 +120,15 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
         try
         {
             ClaimsIdentity identity;
-            // Any non-empty token counts as signed in, but the identity carries fixed claims
-            // rather than the ones read from the token.
+            // Any non-empty token counts as signed in, and the identity carries the claims read
+            // from the token.
             if (!string.IsNullOrEmpty(getToken))
             {
-                // Called so that an unreadable token throws here and falls into the catch below,
-                // which signs the user out.
+                // An unreadable token throws here and falls into the catch below, which signs the
+                // user out.
                 var claims = this.GetClaimsFromToken(getToken);
 
-                identity = new ClaimsIdentity(new[]
-                {
-                        new Claim(ClaimTypes.Name , "username"),
-                                new Claim("custom-claim", "custom-value")
-
-
-                }, "custom_authentication");
+                identity = new ClaimsIdentity(claims, "custom_authentication");
             }
             else
                 identity = new ClaimsIdentity();
@@ -191,8 +188,8 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
     }
 
     /// <summary>
-    /// Base64url payloads drop trailing padding; a length of 10 gets "==" to reach 12, and a length
-    /// that is a multiple of four needs none.
+    /// Base64url payloads use '-' and '_' for '+' and '/' and drop trailing padding; a length of 10
+    /// gets "==" to reach 12, and a length that is a multiple of four needs none.
     /// </summary>
     private static byte[] ParseBase64WithoutPadding(string base64)
     {
@@ -201,7 +198,7 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
             case 2: base64 += "=="; break;
             case 3: base64 += "="; break;
         }
-        return Convert.FromBase64String(base64);
+        return Convert.FromBase64String(base64.Replace('-', '+').Replace('_', '/'));
     }
 
     private record getAdmin

@@ -44,6 +44,7 @@ public class AppTestContext : BunitContext
         JSInterop.Mode = JSRuntimeMode.Loose;
         JSInterop.AddInvocationHandler(new StorageGetItem(Storage));
         JSInterop.SetupVoid(i => i.Identifier == "localStorage.setItem" && (Storage[(string)i.Arguments[0]!] = (string)i.Arguments[1]!) != null).SetVoidResult();
+        JSInterop.SetupVoid(i => i.Identifier == "localStorage.removeItem" && Storage.Remove((string)i.Arguments[0]!) | true).SetVoidResult();
         MainApplication.Modules.Clear();
         Program.AddServices(Services, apiUrl);
     }

@@ -76,7 +76,7 @@ public class LoginTests
     }
 
     [Fact]
-    public async Task AStoredSessionIsRestoredUnlessItsTokenIsNotAJwt()
+    public async Task AStoredSessionIsRestoredUntilLogoutUnlessItsTokenIsNotAJwt()
     {
         string token;
         using (var context = new AppTestContext(_api.Url))
@@ -87,11 +87,14 @@ public class LoginTests
         using (var context = new AppTestContext(_api.Url))
         {
             context.Storage["_t"] = token;
-            Assert.True((await context.Provider.GetAuthenticationStateAsync()).User.Identity!.IsAuthenticated);
+            var restored = (await context.Provider.GetAuthenticationStateAsync()).User;
+            Assert.True(restored.Identity!.IsAuthenticated);
+            Assert.Equal("admin", restored.FindFirst("name")!.Value);
             Task<AuthenticationState>? announced = null;
             context.Provider.AuthenticationStateChanged += state => announced = state;
             await context.Provider.LogoutAsync();
             Assert.False((await announced!).User.Identity!.IsAuthenticated);
+            Assert.False((await context.Provider.GetAuthenticationStateAsync()).User.Identity!.IsAuthenticated);
         }
         using (var context = new AppTestContext(_api.Url))
         {
@@ -103,6 +106,7 @@ public class LoginTests
             WebApiAuthenticationStateProvider.TokenIsNotValied -= handler;
             Assert.False(state.User.Identity!.IsAuthenticated);
             Assert.True(raised);
+            Assert.Equal("~~~?", WebApiAuthenticationStateProvider.ParseClaimsFromJwt("e30.eyJuYW1lIjoifn5-PyJ9.x").Single(c => c.Type == "name").Value);
         }
     }
 }
