@@ -69,16 +69,11 @@ public partial class LoginRC : BaseComponent
 
             if (apps.Result != null)
             {
-                if (!apps.Result.Any(c => c.ApplicationId == oldAppId))
-                {
-                    FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.SetApplicationId(oldAppId);
-                    return;
-                }
                 if (apps.Result != null && apps.Result.Count > 0)
                 {
-                    // The first application returned, and its first domain, become the working
-                    // selection.
-                    var appId = apps.Result.First().ApplicationId;
+                    // The old application stays when the list still holds it; otherwise the first
+                    // application returned does. Its first domain becomes the working selection.
+                    var appId = apps.Result.Any(c => c.ApplicationId == oldAppId) ? oldAppId : apps.Result.First().ApplicationId;
                     FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.SetApplicationId(appId);
                     var currentApp = apps.Result.FirstOrDefault(c => c.ApplicationId == appId);
                     if (currentApp != null && currentApp.Domains.Any())
