@@ -9,7 +9,8 @@ public class RolePagesTests
 {
     private const string UsersCreate = "d7922f3d-2f07-4150-bc9e-aeb9e0253ce0", RolesCreate = "4d62ca15-7b17-4e68-bb28-ed749a945969",
         RolesEdit = "5fd3ae39-380f-4a2d-b44d-8a6e42bb6bfd", RolesDelete = "eddaf796-10b3-489f-bed5-dd83e3109c2f",
-        UsersCommand = "b30d150f-e149-4348-9eb3-c4d5114ba705", RolesCommand = "6534cd74-01f5-4fe7-ad80-0402b3b6d37a", Group = "0a6eba0c-2ff6-4508-9e02-0bc6508ca9bf";
+        UsersCommand = "b30d150f-e149-4348-9eb3-c4d5114ba705", RolesCommand = "6534cd74-01f5-4fe7-ad80-0402b3b6d37a", Group = "0a6eba0c-2ff6-4508-9e02-0bc6508ca9bf",
+        Module = "35707fb1-4bc1-4384-a608-7cd4b9db0d86";
     private readonly ApiFixture _api;
 
     public RolePagesTests(ApiFixture api) => _api = api;
@@ -51,14 +52,14 @@ public class RolePagesTests
             Tick(p, "نقش ها", "حذف");
         });
 
-        Assert.Equal(new HashSet<string> { UsersCreate, RolesDelete, UsersCommand, RolesCommand, Group }, Stored(role));
+        Assert.Equal(new HashSet<string> { UsersCreate, RolesDelete, UsersCommand, RolesCommand, Group, Module }, Stored(role));
         page.FindWithText("tbody tr", "0-role-created").DoubleClick();
         page.WaitForAssertion(() => Assert.Equal(new[] { "عملیات", "کاربران", "ایجاد", "نقش ها", "حذف" }, Ticked(page)));
         Assert.Equal("0-role-created", page.Find("#DisplayName").GetAttribute("value"));
     }
 
     [Fact]
-    public async Task OnlyStoredPermissionsAreTickedAndSavingAddsTheTickedNodesParentAndGrandparent()
+    public async Task OnlyStoredPermissionsAreTickedAndSavingAddsTheTickedNodesAncestors()
     {
         using var context = new AppTestContext(_api.Url);
         Assert.True(await context.SignIn("admin", _api.AdminPassword));
@@ -71,7 +72,7 @@ public class RolePagesTests
         page.FindWithText(".popup .commands > button", "ذخیره").Click();
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".popup")));
         var row = (await new RoleManager().GetAllRoles(1, 100, "Name", true, 0)).Result!.Single(r => r.Name == "0-role-edit-only");
-        Assert.Equal(new HashSet<string> { RolesEdit, RolesCreate, RolesCommand, Group }, Stored(await new RoleManager().GetRole(long.Parse(row.Id))));
+        Assert.Equal(new HashSet<string> { RolesEdit, RolesCreate, RolesCommand, Group, Module }, Stored(await new RoleManager().GetRole(long.Parse(row.Id))));
 
         var untouched = await SaveNewRole(page, "0-role-untouched", _ => { });
         Assert.Empty(untouched.Permissions);

@@ -85,6 +85,7 @@ namespace Identity.PWA.Pages.Roles
         List<TreeItem> GetItems(List<RolePermissionDto>? oldPermissions)
         {
             var treeItems = new List<TreeItem>();
+            selected.Clear();
 
             for (int i = 0; i < MainApplication.Modules.Count; i++)
             {
@@ -190,10 +191,10 @@ namespace Identity.PWA.Pages.Roles
             var permissions = TreeCheckedItems.ToList().Select(c => (c as TreeItem).Tag).ToList();
 
             var extraPermssions = new List<RolePermissionDto>();
-            // Adds each checked item's parent and grandparent. For example, ticking a child role
-            // adds its command and group, and ticking a command adds its group and module. Extras
-            // are deduplicated against each other with Contains, because sibling items share the
-            // same parent Tag instance.
+            // Adds each checked item's ancestors. For example, ticking a child role adds its
+            // command, group and module, and ticking a command adds its group and module. Extras
+            // are deduplicated with Contains, because sibling items share the same parent Tag
+            // instance, and those already checked are not added again.
             foreach (var item in TreeCheckedItems.ToList())
             {
                 var check = (item as TreeItem);
@@ -204,8 +205,6 @@ namespace Identity.PWA.Pages.Roles
                     if (!extraPermssions.Contains(task))
                         extraPermssions.Add(task);
 
-                    // This check stops at two levels, so a child role's module is added only if
-                    // its command or group is itself checked.
                     if (check.ParentItem.ParentItem != null && check.ParentItem.ParentItem.Tag != null)
                     {
 
@@ -213,11 +212,20 @@ namespace Identity.PWA.Pages.Roles
 
                         if (!extraPermssions.Contains(task))
                             extraPermssions.Add(task);
+
+                        // A child role sits three levels below its module.
+                        if (check.ParentItem.ParentItem.ParentItem != null)
+                        {
+                            task = check.ParentItem.ParentItem.ParentItem.Tag;
+
+                            if (!extraPermssions.Contains(task))
+                                extraPermssions.Add(task);
+                        }
                     }
                 }
 
             }
-            permissions.AddRange(extraPermssions); 
+            permissions.AddRange(extraPermssions.Except(permissions));
 
             (roleDto.RoleDto as RoleDto).Permissions = permissions;
 
@@ -232,14 +240,14 @@ namespace Identity.PWA.Pages.Roles
                                               requestContent, cancellationToken, "");
 
 
-            return base.SaveData(cancellationToken);
+            return await base.SaveData(cancellationToken);
         }
 
         public override async Task<object> DeleteData(CancellationToken cancellationToken)
         {
             await new RoleManager().DeleteRole(CurrentEntity.Id, cancellationToken);
 
-            return base.DeleteData(cancellationToken);
+            return await base.DeleteData(cancellationToken);
         }
 
         public override void RegisterCommands()
