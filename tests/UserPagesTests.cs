@@ -65,6 +65,29 @@ public class UserPagesTests
     }
 
     [Fact]
+    public async Task AUserRemovedMeanwhileIsReportedAndNotOpened()
+    {
+        using var context = new AppTestContext(_api.Url);
+        Assert.True(await context.SignIn("admin", _api.AdminPassword));
+        var id = (long)JObject.Parse(await AppTestContext.Post("api/Users", new { UserName = "0gone", FirstName = "G", LastName = "G", Password = "gonepw1" }))["result"]!;
+        var layout = context.Render<MainLayout>(p => p.Add(l => l.Body, body =>
+        {
+            body.OpenComponent<ModulePage>(0);
+            body.AddAttribute(1, "Area", "Identity");
+            body.AddAttribute(2, "Name", "Users");
+            body.CloseComponent();
+        }));
+        var page = layout.FindComponent<ModulePage>();
+        var row = page.FindWithText("tbody tr", "0gone");
+        await new UserManager().DeleteUser(id, default);
+
+        row.DoubleClick();
+        layout.WaitForAssertion(() => Assert.Contains("خطایی رخ داده است", layout.Find(".k-dialog").TextContent), TimeSpan.FromSeconds(10));
+        layout.Find(".k-dialog-ok").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".popup")));
+    }
+
+    [Fact]
     public async Task ANewUserWithoutAPasswordIsNotSaved()
     {
         using var context = new AppTestContext(_api.Url);

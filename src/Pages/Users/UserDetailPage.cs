@@ -42,8 +42,8 @@ namespace Identity.PWA.Pages.Users
             {
                 var userManager = new UserManager();
                 CustomUserDTO.UserRoleIds = new List<long>();
-                // Only the first row is used; an empty list throws here and the catch below
-                // swallows it, leaving the form as it was.
+                // Only the first row is used; an empty list throws here, and the catch below
+                // reports it and closes the form.
                 var args = rows[0] as GetUserDto;
                 var user = await userManager.GetUser(args.Id);
                 CurrentEntity = user;
@@ -64,8 +64,8 @@ namespace Identity.PWA.Pages.Users
                 // The real password is never shown; this placeholder is what SaveData checks for
                 // to tell an unchanged password.
                 CustomUserDTO.Password = "******";
-                // SelectedItems is only added to, so loading twice on one page instance keeps
-                // roles from the earlier load.
+                // Refilled on each load, so a second load on one page instance keeps no earlier roles.
+                SelectedItems.Clear();
                 CurrentEntity.UserRoleIds.ForEach(c =>
                 {
                     SelectedItems.Add(c);
@@ -79,6 +79,8 @@ namespace Identity.PWA.Pages.Users
             }
             catch (Exception ex)
             {
+                await Dialogs.AlertAsync("خطایی رخ داده است، لطفا مجددا تلاش کنید", "خطا");
+                await ListComponent!.CloseDetail(false);
             }
         }
 
@@ -114,7 +116,7 @@ namespace Identity.PWA.Pages.Users
 
             // The user is deleted before the base call, using the id kept from GetData.
             await manager.DeleteUser(CustomUserDTO.Id, cancellationToken);
-            return base.DeleteData(cancellationToken);
+            return await base.DeleteData(cancellationToken);
         }
 
         public override void CreateEmptyNewEntity(bool setDefaultData = true)
