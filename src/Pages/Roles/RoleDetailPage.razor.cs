@@ -12,15 +12,15 @@ using Newtonsoft.Json;
 
 using System.Linq;
 
-using global::Framework.Presentation.PWAComponents.Command;
-using global::Framework.Presentation.PWAComponents.Components;
-using global::Framework.Presentation.PWAComponents.Components.Detail;
-using global::Framework.Presentation.PWAComponents.Controls;
+using Framework.Presentation.PWAComponents.Command;
+using Framework.Presentation.PWAComponents.Components;
+using Framework.Presentation.PWAComponents.Components.Detail;
+using Framework.Presentation.PWAComponents.Controls;
 using Telerik.Blazor.Components;
 using Telerik.SvgIcons;
-using global::Framework.Presentation.PWA.Shared;
+using Framework.Presentation.PWA.Shared;
 using Telerik.Blazor;
-using global::Framework.Presentation.PWA.Shared.Interface;
+using Framework.Presentation.PWA.Shared.Interface;
 
 namespace Identity.PWA.Pages.Roles
 {
@@ -145,7 +145,7 @@ namespace Identity.PWA.Pages.Roles
             TreeItems = GetItems(role.Permissions.ToList());
             // Every node is listed as expanded, so the whole tree opens fully.
             ExpandedItems = TreeItems.ToList();
-            TreeCheckedItems = selected.ToList().Select(c => (object)c).AsEnumerable();
+            TreeCheckedItems = selected.ToList<object>();
             CurrentEntity = role;
             MainTelerikForm.Refresh();
             // Set only after the checked items are assigned. From this point, ticking a child also
@@ -158,8 +158,8 @@ namespace Identity.PWA.Pages.Roles
         {
             CurrentEntity = new RoleDto();
             TreeItems = GetItems(null);
-            // Starts a new role with no boxes ticked. The list is empty, so the cast never runs.
-            TreeCheckedItems = new List<RolePermissionDto>().Select(c => (object)c);
+            // Starts a new role with no boxes ticked.
+            TreeCheckedItems = new List<object>();
             ExpandedItems = TreeItems.ToList();
             StateHasChanged();
             base.CreateEmptyNewEntity(setDefaultData);
@@ -173,7 +173,7 @@ namespace Identity.PWA.Pages.Roles
             if (FormState == FormState.New)
             {
                 TreeItems = GetItems(null);
-                TreeCheckedItems = new List<RolePermissionDto>().Select(c => (object)c);
+                TreeCheckedItems = new List<object>();
                 ExpandedItems = TreeItems.ToList();
 
                 StateHasChanged();
@@ -184,50 +184,50 @@ namespace Identity.PWA.Pages.Roles
         {
             // The anonymous wrapper makes the body serialize as {"RoleDto": {...}}, which is the
             // shape the endpoint receives.
-            dynamic roleDto = new { RoleDto = CurrentEntity };
+            var roleDto = new { RoleDto = CurrentEntity };
 
             // Every checked item is expected to be a TreeItem. A different object type would make
             // the cast produce null, and reading Tag would throw.
-            var permissions = TreeCheckedItems.ToList().Select(c => (c as TreeItem).Tag).ToList();
+            var permissions = TreeCheckedItems.Select(c => (c as TreeItem).Tag).ToList();
 
-            var extraPermssions = new List<RolePermissionDto>();
+            var extraPermissions = new List<RolePermissionDto>();
             // Adds each checked item's ancestors. For example, ticking a child role adds its
             // command, group and module, and ticking a command adds its group and module. Extras
             // are deduplicated with Contains, because sibling items share the same parent Tag
             // instance, and those already checked are not added again.
-            foreach (var item in TreeCheckedItems.ToList())
+            foreach (var item in TreeCheckedItems)
             {
-                var check = (item as TreeItem);
+                var check = item as TreeItem;
                 if (check.ParentItem != null)
                 {
-                    var task = check.ParentItem.Tag;
+                    var ancestorPermission = check.ParentItem.Tag;
 
-                    if (!extraPermssions.Contains(task))
-                        extraPermssions.Add(task);
+                    if (!extraPermissions.Contains(ancestorPermission))
+                        extraPermissions.Add(ancestorPermission);
 
                     if (check.ParentItem.ParentItem != null && check.ParentItem.ParentItem.Tag != null)
                     {
 
-                        task = check.ParentItem.ParentItem.Tag;
+                        ancestorPermission = check.ParentItem.ParentItem.Tag;
 
-                        if (!extraPermssions.Contains(task))
-                            extraPermssions.Add(task);
+                        if (!extraPermissions.Contains(ancestorPermission))
+                            extraPermissions.Add(ancestorPermission);
 
                         // A child role sits three levels below its module.
                         if (check.ParentItem.ParentItem.ParentItem != null)
                         {
-                            task = check.ParentItem.ParentItem.ParentItem.Tag;
+                            ancestorPermission = check.ParentItem.ParentItem.ParentItem.Tag;
 
-                            if (!extraPermssions.Contains(task))
-                                extraPermssions.Add(task);
+                            if (!extraPermissions.Contains(ancestorPermission))
+                                extraPermissions.Add(ancestorPermission);
                         }
                     }
                 }
 
             }
-            permissions.AddRange(extraPermssions.Except(permissions));
+            permissions.AddRange(extraPermissions.Except(permissions));
 
-            (roleDto.RoleDto as RoleDto).Permissions = permissions;
+            roleDto.RoleDto.Permissions = permissions;
 
             string request = JsonConvert.SerializeObject(roleDto);
 
@@ -307,7 +307,7 @@ namespace Identity.PWA.Pages.Roles
             builder.AddMarkupContent(25, "\r\n    ");
 
             builder.OpenComponent<TelerikTreeView>(26);
-            builder.AddComponentParameter(27, "Data", (IEnumerable<object>)TreeItems);
+            builder.AddComponentParameter(27, "Data", TreeItems);
             builder.AddComponentParameter(28, "CheckBoxMode", TreeViewCheckBoxMode.Multiple);
             // False until GetData has loaded data, so the initial checked set is applied without
             // parent propagation.

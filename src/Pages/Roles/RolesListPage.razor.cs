@@ -31,7 +31,7 @@ namespace Identity.PWA.Pages.Roles
         {
             // An empty or null sortBy falls back to sorting by "Name", the only column the grid
             // shows.
-            return await (new RoleManager()).GetAllRoles(CurrentPage, pageSize, string.IsNullOrEmpty(sortBy) ? "Name" : sortBy, isAssendinng, IdToFind, default);
+            return await new RoleManager().GetAllRoles(CurrentPage, pageSize, string.IsNullOrEmpty(sortBy) ? "Name" : sortBy, isAssendinng, IdToFind, default);
         }
         public override void RegisterCommands()
         {
