@@ -26,7 +26,7 @@ namespace Identity.PWA.Pages.Users
         public bool CheckBoxOnlySelection { get; set; } = true;
         public string CheckboxId { get; set; } = "checkboxOnlySelection";
         private bool dataLoaded = false;
-        private IEnumerable<GetRolesDto> girdSelectedItems = new List<GetRolesDto>();
+        private IEnumerable<GetRolesDto> gridSelectedItems = new List<GetRolesDto>();
 
         public bool ShouldSelectAll { get; set; } = false;
 
@@ -134,15 +134,15 @@ namespace Identity.PWA.Pages.Users
             // In Add mode the roles grid stays empty until data has been loaded.
             if (FormState == FrameworkPresentation.Shared.FormState.Add && !dataLoaded)
                 return;
-            var Seriallresult = await GetRolesData(default);
-            args.Data = Seriallresult.Result;
-            allData = Seriallresult.Result.ToList();
-            args.Total = Seriallresult.Result.Count;    
+            var rolesResult = await GetRolesData(default);
+            args.Data = rolesResult.Result;
+            allData = rolesResult.Result.ToList();
+            args.Total = rolesResult.Result.Count;    
             // Ticks the roles whose parsed id is among the user's role ids, matching on numbers
             // rather than strings.
             this.GridSelectedItems = allData.Where(c => SelectedItems.Contains(long.Parse( c.Id)));
         }
-        public async Task<Framework.Common.ServiceResult<List<LormeTix.Modules.Identity.Application.DTO.View.GetRolesDto>>> GetRolesData(CancellationToken cancellationToken)
+        public async Task<Framework.Common.ServiceResult<List<GetRolesDto>>> GetRolesData(CancellationToken cancellationToken)
         {
             var manager = new RoleManager();
             long id = 0;
@@ -168,11 +168,11 @@ namespace Identity.PWA.Pages.Users
         }
 
         public TelerikGrid<GetRolesDto> RolesGridRef { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter]
+        [Parameter]
         public IEnumerable<GetRolesDto> GridSelectedItems
         {
-            get { return girdSelectedItems; }
-            set { girdSelectedItems = value; }
+            get { return gridSelectedItems; }
+            set { gridSelectedItems = value; }
         }
         public override void RegisterCommands()
         {
@@ -187,10 +187,10 @@ namespace Identity.PWA.Pages.Users
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MediaQueryComponent>(0);
-            builder.AddComponentParameter(1, "OnVeryLargeMediaQueryChange", EventCallback.Factory.Create<bool>(this, new Action<bool>(VeryLargeMediaQueryChange)));
-            builder.AddComponentParameter(2, "OnLargeMediaQueryChange", EventCallback.Factory.Create<bool>(this, new Action<bool>(LargeMediaQueryChange)));
-            builder.AddComponentParameter(3, "OnMediumMediaQueryChange", EventCallback.Factory.Create<bool>(this, new Action<bool>(MediumMediaQueryChange)));
-            builder.AddComponentParameter(4, "OnSmallMediaQueryChange", EventCallback.Factory.Create<bool>(this, new Action<bool>(SmallMediaQueryChange)));
+            builder.AddComponentParameter(1, "OnVeryLargeMediaQueryChange", EventCallback.Factory.Create<bool>(this, VeryLargeMediaQueryChange));
+            builder.AddComponentParameter(2, "OnLargeMediaQueryChange", EventCallback.Factory.Create<bool>(this, LargeMediaQueryChange));
+            builder.AddComponentParameter(3, "OnMediumMediaQueryChange", EventCallback.Factory.Create<bool>(this, MediumMediaQueryChange));
+            builder.AddComponentParameter(4, "OnSmallMediaQueryChange", EventCallback.Factory.Create<bool>(this, SmallMediaQueryChange));
             builder.CloseComponent();
             builder.AddMarkupContent(5, "\r\n\r\n");
 
@@ -228,10 +228,10 @@ namespace Identity.PWA.Pages.Users
             // SelectedItems and SelectedItemsChanged together give two-way binding; SaveData reads
             // GridSelectedItems when saving.
             builder.AddComponentParameter(55, "SelectedItems", GridSelectedItems);
-            builder.AddComponentParameter(56, "SelectedItemsChanged", EventCallback.Factory.Create<IEnumerable<GetRolesDto>>(this, new Action<IEnumerable<GetRolesDto>>(value =>
+            builder.AddComponentParameter(56, "SelectedItemsChanged", EventCallback.Factory.Create<IEnumerable<GetRolesDto>>(this, value =>
             {
                 GridSelectedItems = value;
-            })));
+            }));
             builder.AddAttribute(57, "GridColumns", (RenderFragment)(columns =>
             {
                 columns.OpenComponent<GridCheckboxColumn>(58);
@@ -289,10 +289,10 @@ namespace Identity.PWA.Pages.Users
                     template.AddComponentParameter(37, "Id", "pass");
                     template.AddComponentParameter(38, "Password", true);
                     template.AddComponentParameter(39, "Value", CustomUserDTO.Password);
-                    template.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value =>
+                    template.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<string>(this, value =>
                     {
                         CustomUserDTO.Password = value;
-                    })));
+                    }));
                     // ValueExpression tells validation which field to report, which lets the
                     // message below find its errors.
                     template.AddComponentParameter(41, "ValueExpression", (Expression<Func<string>>)(() => CustomUserDTO.Password));
