@@ -26,7 +26,7 @@ public class LoginResult
 public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
 {
     private readonly HttpClient _httpClient;
-    private readonly ILocalStorageService _ILocalStorageService;
+    private readonly ILocalStorageService _localStorageService;
     private readonly ISyncLocalStorageService _syncLocalStorageService;
     private readonly IAuthenticateManager _AuthenticateManager;
     private readonly ITokenManager _TokenManager;
@@ -38,7 +38,7 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
         )
     {
         _httpClient = httpClient;
-        _ILocalStorageService = localStorageService;
+        _localStorageService = localStorageService;
         _syncLocalStorageService = syncLocalStorageService;
         _AuthenticateManager = authenticateManager;
         _TokenManager = tokenManager;
@@ -101,8 +101,8 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
     /// </summary>
     public override async Task<AuthenticationState> GetAuthenticationStateAsync()
     {
-        var getToken = _TokenManager.GetToken();
-        var getRefreshToken = _TokenManager.GetRefreshToken();
+        var token = _TokenManager.GetToken();
+        var refreshToken = _TokenManager.GetRefreshToken();
 
         _TokenManager.Permissions = _syncLocalStorageService.GetItem<string>("_c");
 
@@ -122,11 +122,11 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
             ClaimsIdentity identity;
             // Any non-empty token counts as signed in, and the identity carries the claims read
             // from the token.
-            if (!string.IsNullOrEmpty(getToken))
+            if (!string.IsNullOrEmpty(token))
             {
                 // An unreadable token throws here and falls into the catch below, which signs the
                 // user out.
-                var claims = this.GetClaimsFromToken(getToken);
+                var claims = this.GetClaimsFromToken(token);
 
                 identity = new ClaimsIdentity(claims, "custom_authentication");
             }
@@ -136,7 +136,7 @@ public class WebApiAuthenticationStateProvider : AuthenticationStateProvider
             return await Task.FromResult(new AuthenticationState(new ClaimsPrincipal(identity)));
 
         }
-        catch (Exception expp)
+        catch (Exception ex)
         {
 
             // Static event, so every subscriber hears it with a null sender and null args whenever

@@ -25,22 +25,22 @@ public partial class LoginRC : BaseComponent
     {
         try
         {
-            var gl = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
-            CancellationTokenSource cancellationToken = new CancellationTokenSource();
-            var sp = await gl.GetUserSimpleInfo(cancellationToken.Token);
-            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.UserName = sp.UserName;
-            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.FirstName = sp.FirstName;
-            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.LastName = sp.LastName;
+            var userManager = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            var userInfo = await userManager.GetUserSimpleInfo(cancellationTokenSource.Token);
+            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.UserName = userInfo.UserName;
+            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.FirstName = userInfo.FirstName;
+            FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.LastName = userInfo.LastName;
 
             ServiceResult<List<LormeTix.Framework.Modules.App.Application.DTO.View.GetAllApplicationViewDTO>> apps = new ServiceResult<List<LormeTix.Framework.Modules.App.Application.DTO.View.GetAllApplicationViewDTO>>();
-            if (sp.ApplicationId != null)
+            if (userInfo.ApplicationId != null)
             {
                 var appManager = new App.Presentation.Data.ApplicationManager();
                 // DomainIds is a comma-separated list, and empty entries are dropped. For example,
                 // "a,,b" yields two ids. One malformed Guid throws, leaving the token manager's
                 // application and domain unchanged.
-                var domainIds = sp.DomainIds.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).Select(c => Guid.Parse(c)).ToList();
-                apps = await appManager.GetAllApplicationView(sp.ApplicationId.Value, domainIds, cancellationToken.Token);
+                var domainIds = userInfo.DomainIds.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).Select(c => Guid.Parse(c)).ToList();
+                apps = await appManager.GetAllApplicationView(userInfo.ApplicationId.Value, domainIds, cancellationTokenSource.Token);
             }
             else
             {
@@ -49,8 +49,8 @@ public partial class LoginRC : BaseComponent
                 if (_TokenManager.UserIsAdmin)
                 {
                     var appManager = new App.Presentation.Data.ApplicationManager();
-                    var domainIds = sp.DomainIds.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).Select(c => Guid.Parse(c)).ToList();
-                    apps = await appManager.GetAllApplicationView(null, null, cancellationToken.Token);
+                    var domainIds = userInfo.DomainIds.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).Select(c => Guid.Parse(c)).ToList();
+                    apps = await appManager.GetAllApplicationView(null, null, cancellationTokenSource.Token);
                 }
             }
             Guid? currentDomain = FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.GetDomainId();
@@ -106,13 +106,13 @@ public partial class LoginRC : BaseComponent
             // here and lands in the generic error branch below.
             if (await ((WebApiAuthenticationStateProvider)AuthStateProvider).LoginAsync(User.UserName, User.Password))
             {
-                var gl = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
-                CancellationTokenSource cancellationToken = new CancellationTokenSource();
-                var sp = await gl.GetUserSimpleInfo(cancellationToken.Token);
-                _TokenManager.UserName = sp.UserName;
-                _TokenManager.FirstName = sp.FirstName;
-                _TokenManager.LastName = sp.LastName;
-                await GetAppAndDomains(sp.ApplicationId);
+                var userManager = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
+                CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+                var userInfo = await userManager.GetUserSimpleInfo(cancellationTokenSource.Token);
+                _TokenManager.UserName = userInfo.UserName;
+                _TokenManager.FirstName = userInfo.FirstName;
+                _TokenManager.LastName = userInfo.LastName;
+                await GetAppAndDomains(userInfo.ApplicationId);
                 
                 // Redirect only when a returnurl query value exists and stays on this origin.
                 // Otherwise the user remains here and sees the transfer message.
@@ -158,12 +158,12 @@ public partial class LoginRC : BaseComponent
         {
             try
             {
-                var gl = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
-                CancellationTokenSource cancellationToken = new CancellationTokenSource();
-                var sp = await gl.GetUserSimpleInfo(cancellationToken.Token);
-                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.UserName = sp.UserName;
-                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.FirstName = sp.FirstName;
-                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.LastName = sp.LastName;
+                var userManager = new LormeTix.Modules.Identity.Presentation.Data.UserManager();
+                CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+                var userInfo = await userManager.GetUserSimpleInfo(cancellationTokenSource.Token);
+                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.UserName = userInfo.UserName;
+                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.FirstName = userInfo.FirstName;
+                FrameworkPresentation.Shared.Services.SharedApplication.TokenManager.LastName = userInfo.LastName;
                 if (navigationManager.TryGetQueryString<string>("returnurl", out var returnurl) && IsLocalUrl(returnurl))
                 {
                     navigationManager.NavigateTo(returnurl, false, false);
